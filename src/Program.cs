@@ -57,9 +57,6 @@ namespace ConnUtil
                                 if (pos != -1)
                                 {
                                     sourceArr[k] = ws;
-                                    // Scanning stops at the first Workstation ID part, so a Data
-                                    // Source part that comes after it keeps its old value.
-                                    break;
                                 }
                             }
                         }

@@ -49,7 +49,7 @@ namespace ConnUtil.Tests
             Assert.Equal(new[]
             {
                 "Provider=SQLOLEDB.1;Integrated Security=SSPI;Data Source=NEWSRV;Initial Catalog=Sales;Workstation ID=NEWSRV;Packet Size=4096",
-                "Provider=SQLOLEDB.1;Data Source=NEWSRV;Initial Catalog=Orders;Workstation ID=NEWSRV;Use Encryption for Data=False"
+                "Provider=SQLOLEDB.1;Workstation ID=NEWSRV;Initial Catalog=Orders;Data Source=NEWSRV;Use Encryption for Data=False"
             }, ConnectionStrings(System.IO.Path.Combine(folder, "Connections.xlsx")));
             Assert.Equal("Successfully modified connection in \"Connections.xlsx\"\nSuccessfully modified 1 files\n", output);
         }
