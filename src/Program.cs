@@ -40,6 +40,10 @@ namespace ConnUtil
                         // Excel's Connections collection is 1-based, so index j maps to item j +
                         // 1.
                         Excel.WorkbookConnection wbC = book.Connections[j + 1];
+                        if (wbC.Type != Excel.XlConnectionType.xlConnectionTypeOLEDB)
+                        {
+                            continue;
+                        }
                         string source = (string)wbC.OLEDBConnection.Connection;
                         string[] sourceArr = source.Split(';');
                         for (int k = 0; k < sourceArr.Length; k++)

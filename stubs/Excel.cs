@@ -10,6 +10,12 @@ namespace Microsoft.Office.Interop.Excel
         xlWindows = 2
     }
 
+    // Numbered as the type of a connection in the workbook file.
+    public enum XlConnectionType
+    {
+        xlConnectionTypeOLEDB = 5
+    }
+
     public class Application
     {
         public Workbooks Workbooks { get; } = new Workbooks();
@@ -88,8 +94,11 @@ namespace Microsoft.Office.Interop.Excel
     {
         internal WorkbookConnection(Connection connection)
         {
+            Type = (XlConnectionType)(connection.Type?.Value ?? 0);
             OLEDBConnection = new OLEDBConnection(connection.DatabaseProperties);
         }
+
+        public XlConnectionType Type { get; }
 
         public OLEDBConnection OLEDBConnection { get; }
     }
